@@ -867,7 +867,7 @@ namespace DirectConnect
                         var connectArgs = new DCP2PConnectArgs(peer, null);
                         // A plain P2P request starts a new connection; other request types add the
                         // peer to the hosted group.
-                        if (requestType == DCP2PConnectionRequestType.P2PRequest)
+                        if (requestType == DCP2PConnectionRequestType.P2PConnect)
                         {
                             dc.FireEvent<DCP2PConnectEvent>(connectArgs);
                         }

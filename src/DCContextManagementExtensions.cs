@@ -120,7 +120,7 @@ namespace DirectConnect
                     IP6Address = device.ip6Address.ToString(),
                     MacAddress = PhysicalAddressFormatter.ToFriendlyString(device.macAddress),
                     Name = device.name,
-                    DeviceType = device.type,
+                    DeviceType = (ManagedDCDeviceType)device.type,
                     StartTime = device.StartTime,
                 };
             return ret;
@@ -135,7 +135,7 @@ namespace DirectConnect
                 IP6Address = dd.IP6Address.ToString(),
                 MacAddress = PhysicalAddressFormatter.ToFriendlyString(dd.MacAddress),
                 Name = dd.DeviceName,
-                DeviceType = dd.DeviceType,
+                DeviceType = (ManagedDCDeviceType)dd.DeviceType,
                 StartTime = dd.StartTime,
             };
 
@@ -151,7 +151,7 @@ namespace DirectConnect
             {
                 ret.WFDInfo.DeviceInfo = new ManagedDCWFDDeviceInfo()
                 {
-                    DisplayType = ddInfo.type,
+                    DisplayType = (ManagedDCDisplayType)ddInfo.type,
                     IsCoupledSinkByWFDSink = ddInfo.coupledSinkByWFDSink,
                     IsCoupledSinkByWFDSource = ddInfo.coupledSinkByWFDSource,
                     SupportWSD = ddInfo.supportWSD,

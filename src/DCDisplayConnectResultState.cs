@@ -17,5 +17,6 @@ namespace DirectConnect
         DisplaySessionFailed,
         DisplaySessionReady,
         DisplayStreaming,
+        ContentProtected,
     }
 }

@@ -4,30 +4,10 @@ using System.Net.NetworkInformation;
 using Pritebex.DCWiFiDisplay;
 using Pritebex.DCWlan;
 using Pritebex.Toolkit;
-using Pritebex.Toolkit.ComponentModel;
 using Pritebex.Trace;
 
 namespace DirectConnect
 {
-    /// <summary>
-    /// Following the names, only one of AddedItem or RemovedItem is set, depending on Action.
-    /// </summary>
-    public class DCDisplayContextDeviceChangedEventArgs : EventArgs
-    {
-        public DCDisplayContextDeviceChangedEventArgs(DCDisplayContextDeviceChangedAction action, IDCDisplayDeviceProxy addedItems,
-            IDCDisplayDeviceProxy removedItems)
-            : base()
-        {
-            this.Action = action;
-            this.AddedItem = addedItems;
-            this.RemovedItem = removedItems;
-        }
-
-        public DCDisplayContextDeviceChangedAction Action { get; private set; }
-        public IDCDisplayDeviceProxy AddedItem { get; private set; }
-        public IDCDisplayDeviceProxy RemovedItem { get; private set; }
-    }
-
     public enum DCDisplayContextDeviceChangedAction
     {
         Add,

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Pritebex.DCWiFiDisplay;
 using Pritebex.DCWlan;
 using Pritebex.Trace;
-using Pritebex.Toolkit.ComponentModel;
 using System.Net.NetworkInformation;
 
 namespace DirectConnect
@@ -20,7 +19,8 @@ namespace DirectConnect
         CommandPending,
         SessionStarted,
         StreamStared,
-        Ready
+        Ready,
+        Disconnected
     }
 
     public interface IDCDisplayDeviceProxy : INotifyPropertyChanged

@@ -10,7 +10,6 @@ namespace DirectConnect
   using Pritebex.Toolkit;
 
   using DCEventArgs = Pritebex.DCWiFiDisplay.DDEventArgs;
-  using DCState = Pritebex.DCWiFiDisplay.DDState;
   using DCStatus = Pritebex.DCWiFiDisplay.DDStatus;
 
   /// <summary>
@@ -146,11 +145,11 @@ namespace DirectConnect
       get
       {
         var state = (DCDisplayDeviceState)_device.CurrentState;
-        if (_device.CurrentState == DCState.eDDStateIdle && (_device.ipAddress.Equals(IPAddress.None) || _device.ipAddress.Equals(IPAddress.Any)))
+        if (_device.CurrentState == DDState.eDDStateIdle && (_device.ipAddress.Equals(IPAddress.None) || _device.ipAddress.Equals(IPAddress.Any)))
         {
           state = DCDisplayDeviceState.NotInited;
         }
-        else if (_device.CurrentState == DCState.eDDStateIdle)
+        else if (_device.CurrentState == DDState.eDDStateIdle)
         {
           state = DCDisplayDeviceState.Ready;
         }
@@ -164,7 +163,7 @@ namespace DirectConnect
     {
       // If a session or stream is already running, this counts as success, so repeated calls do
       // not start a second session.
-      if (_device.CurrentState == DCState.eDDStateSessionStarted || _device.CurrentState == DCState.eDDStateStreamSatred)
+      if (_device.CurrentState == DDState.eDDStateSessionStarted || _device.CurrentState == DDState.eDDStateStreamSatred)
       {
         Logging.Warn("DCDisplayDeviceProxy.StartSession: session has been started already.");
         return true;
@@ -189,10 +188,10 @@ namespace DirectConnect
     public bool StopSession()
     {
       // stop session
-      if (_device.CurrentState == DCState.eDDStateSessionStarted
-        || _device.CurrentState == DCState.eDDStateStreamSatred
-        || _device.CurrentState == DCState.eDDStateBeLeezed
-        || _device.CurrentState == DCState.eDDStateBeLeezedStare)
+      if (_device.CurrentState == DDState.eDDStateSessionStarted
+        || _device.CurrentState == DDState.eDDStateStreamSatred
+        || _device.CurrentState == DDState.eDDStateBeLeezed
+        || _device.CurrentState == DDState.eDDStateBeLeezedStare)
       {
         var hr = _device.StopSession();
         if (hr != DCStatus.eDDStsOk)
@@ -216,13 +215,13 @@ namespace DirectConnect
     {
       // If the stream is already running this counts as success. A stream can only start from the
       // session-started state.
-      if (_device.CurrentState == DCState.eDDStateStreamSatred)
+      if (_device.CurrentState == DDState.eDDStateStreamSatred)
       {
         Logging.Warn("DCDisplayDeviceProxy.StartStream: Stream is stared already so ignore it.");
         return true;
       }
 
-      if (_device.CurrentState == DCState.eDDStateSessionStarted)
+      if (_device.CurrentState == DDState.eDDStateSessionStarted)
       {
         var hr = _device.StartStream();
         if (hr != DCStatus.eDDStsOk)
@@ -244,8 +243,8 @@ namespace DirectConnect
 
     public bool StopStream()
     {
-      if (_device.CurrentState == DCState.eDDStateStreamSatred
-        || _device.CurrentState == DCState.eDDStateBeLeezed)
+      if (_device.CurrentState == DDState.eDDStateStreamSatred
+        || _device.CurrentState == DDState.eDDStateBeLeezed)
       {
         var hr = _device.StopStream();
         if (hr != DCStatus.eDDStsOk)

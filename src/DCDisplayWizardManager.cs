@@ -183,7 +183,7 @@ namespace DirectConnect
         {
             var ddc = (IDCDisplayContext)sender;
             #region AddDevice
-            if (e.Action == DCDisplayContextDeviceChangedAction.AddDevice)
+            if (e.Action == DCDisplayContextDeviceChangedAction.Add)
             {
                 var device = ddc.GetDisplayProxy(e.DeviceMacAddress);
                 if (device != null)

@@ -1,6 +1,5 @@
 using Pritebex.Remoting;
 using Pritebex.Toolkit;
-using Pritebex.Toolkit.Tracking;
 using Pritebex.DCWlan;
 
 namespace DirectConnect

@@ -9,7 +9,7 @@ namespace DirectConnect
     {
         /// <summary>
         /// Builds one event instance per registered type and shares it across all of its states.
-        /// DCState.All expands to every enum value.
+        /// DCStates.ALL expands to every enum value.
         /// </summary>
         public void Build(IDCContext context, Assembly assembly)
         {
@@ -21,7 +21,7 @@ namespace DirectConnect
                 foreach (IDCStateRegistration attribute in registration.Attributes)
                 {
                     DCState state = attribute.State;
-                    if (state != DCState.All)
+                    if (state != DCStates.ALL)
                     {
                         AddStateEvent(state, registration.Type, dcEvent);
                     }

@@ -1,5 +1,6 @@
 using Pritebex.DCWlan;
 using Pritebex.Remoting;
+using Pritebex.Toolkit;
 
 namespace DirectConnect
 {

@@ -7,10 +7,11 @@ using System.Linq;
 using System.Net.NetworkInformation;
 
 using Pritebex.DCWlan;
-using Pritebex.DirectIn;
 using Pritebex.Remoting;
 using Pritebex.Toolkit;
 using Pritebex.Toolkit.Controls;
+
+using DirectConnect.Management;
 
 namespace DirectConnect
 {
@@ -36,7 +37,7 @@ namespace DirectConnect
 				SerialNum = p2pConfig.SerialNum,
 				ssidPostfix = p2pConfig.ssidPostfix,
 				type = (ManagedDCDeviceType)p2pConfig.type,
-				wps_method = p2pConfig.wps_method
+				wps_method = (ManagedWPSMethod)p2pConfig.wps_method
 			};
 		}
 
@@ -54,7 +55,7 @@ namespace DirectConnect
 			
 			p2pConfig.devName = managedP2PConfig.devName;
 			p2pConfig.enabled = managedP2PConfig.enabled;
-			p2pConfig.wps_method = managedP2PConfig.wps_method;
+			p2pConfig.wps_method = (DCWPSMethod)managedP2PConfig.wps_method;
 			p2pConfig.go_intent = managedP2PConfig.go_intent;
 			p2pConfig.listen_channel = managedP2PConfig.listen_channel;
 			p2pConfig.listen_class = managedP2PConfig.listen_class;

@@ -1,9 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Threading;
-using Talvavan.Pritebex.Common;
-using Talvavan.Pritebex.Common.Resources;
-using Talvavan.Pritebex.Common.Log;
 namespace DirectConnect
 {
     /// <summary>

@@ -81,7 +81,7 @@ namespace DirectConnect
     /// <summary>
     /// The RoutedEvent is raised when APP has attached an adapter.
     /// </summary>    
-    [DCStateRegistration(DCState.All)]
+    [DCStateRegistration(DCStates.ALL)]
     public sealed class DCResetAdapterEvent : DCEventBase<DCWlan::DCAdapter>
     {
         /// <summary>

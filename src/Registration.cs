@@ -2,6 +2,7 @@ namespace DirectConnect
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Reflection;
 
     public sealed class Nil
@@ -24,7 +25,7 @@ namespace DirectConnect
             var attributeType = typeof(TAttribute);
             foreach (var a in assemblies)
             {
-                foreach (var type in a.GetTypes())
+                foreach (var type in GetLoadableTypes(a))
                 {
                     // Only classes qualify; interfaces and structs are skipped even when they
                     // carry the attribute.
@@ -38,6 +39,22 @@ namespace DirectConnect
                         yield return new Registration { Type = type, Attributes = attributes };
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Where a runtime lacks the assembly of some type's base (Mono has no WPF), the types
+        /// that do load are still scanned.
+        /// </summary>
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
             }
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Talvavan.Pritebex.Common.Resources;
 
 namespace DirectConnect.Options
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using Talvavan.Pritebex.Common.Resources;
 using DirectConnect.Management;
 
 namespace DirectConnect.Wizard.Pages

@@ -3,7 +3,6 @@ using System.Threading;
 using Pritebex.DCWlan;
 using Pritebex.Remoting;
 using Pritebex.Toolkit;
-using Pritebex.Toolkit.Tracking;
 
 namespace DirectConnect.Wizard.Pages
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Pritebex.Toolkit;
 using DirectConnect;
 using Pritebex.DCWlan;
-using Pritebex.Toolkit.ComponentModel;
 
 namespace DirectConnect.Wizard.Popups
 {
