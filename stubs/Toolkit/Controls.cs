@@ -6,6 +6,7 @@ namespace Pritebex.Toolkit.Controls
   using System.Windows;
   using System.Windows.Controls.Primitives;
   using System.Windows.Media;
+  using System.Windows.Threading;
   using Forms = System.Windows.Forms;
 
   /// <summary>
@@ -41,7 +42,7 @@ namespace Pritebex.Toolkit.Controls
     /// </summary>
     public void PopupAsync(Point anchor)
     {
-      Dispatcher.BeginInvoke(new Action(() =>
+      Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
       {
         Show();
         UpdateLayout();

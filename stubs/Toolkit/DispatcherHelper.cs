@@ -47,7 +47,7 @@ namespace Pritebex.Toolkit
     internal void Start()
     {
       // The first try is made as soon as the dispatcher is free, the others every interval.
-      Dispatcher.CurrentDispatcher.BeginInvoke(new Action(Attempt));
+      Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(Attempt));
     }
 
     private void Attempt()
