@@ -42,9 +42,10 @@ namespace DirectConnect.Management
                 }
             }
 
-            // Only a "set disable" yields forwarded arguments, so other invocations of a second
-            // instance send nothing.
-            if (nargs != null)
+            // A "set disable" forwards "exit"; otherwise a second instance forwards its own
+            // arguments, such as "exit", to the running one.
+            nargs = nargs ?? args;
+            if (nargs.Length > 0)
             {
                 Send(nargs);
             }
