@@ -76,7 +76,7 @@ namespace DirectConnect
 
         private void SortableInsert(DCWizardEventAction action)
         {
-            int index = 0;
+            int index = _subscriptions.Count;
 
             for (int i = _subscriptions.Count - 1; i >= 0; i--)
             {

@@ -13,15 +13,13 @@ namespace DirectConnect.Tests
     /// </summary>
     public sealed class Fixture
     {
-        public static readonly string DataHome = Path.Combine(Path.GetTempPath(), "dc-data-" + Guid.NewGuid().ToString("N"));
-
         public static readonly string PeersFile = Path.Combine(Path.GetTempPath(), "dc-peers-" + Guid.NewGuid().ToString("N") + ".txt");
 
         public Fixture(params string[] peers)
         {
             File.WriteAllLines(PeersFile, peers);
             Environment.SetEnvironmentVariable("DC_SIMULATED_PEERS", PeersFile);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "dc-data-" + Guid.NewGuid().ToString("N")));
             Context = (IDCContext)Activator.CreateInstance(typeof(IDCContext).Assembly.GetType("DirectConnect.DCManager"));
             ServiceKit.Register<IDCContext>(Context);
             ServiceKit.Register<IDCEnviroment, DCEnviroment>();

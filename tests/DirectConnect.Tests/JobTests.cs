@@ -291,7 +291,7 @@ namespace DirectConnect.Tests
         [Fact]
         public void LoggingKeepsThePreviousLog()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Fixture.DataHome);
+            new Fixture();
             Directory.CreateDirectory(Path.GetDirectoryName(Settings.FileLoggerPath));
             File.WriteAllText(Settings.FileLoggerPath, "previous");
 
