@@ -17,6 +17,8 @@ namespace DirectConnect.Tests
 
         public Fixture(params string[] peers)
         {
+            // As in the running program, posted work comes back on the dispatcher's thread.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
             File.WriteAllLines(PeersFile, peers);
             Environment.SetEnvironmentVariable("DC_SIMULATED_PEERS", PeersFile);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "dc-data-" + Guid.NewGuid().ToString("N")));
@@ -105,6 +107,19 @@ namespace DirectConnect.Tests
             }
 
             return condition();
+        }
+    }
+
+    /// <summary>
+    /// Posts to the dispatcher of the thread that made it (Mono lacks DispatcherSynchronizationContext).
+    /// </summary>
+    public sealed class DispatcherContext : System.Threading.SynchronizationContext
+    {
+        private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
+
+        public override void Post(System.Threading.SendOrPostCallback callback, object state)
+        {
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => callback(state)));
         }
     }
 
