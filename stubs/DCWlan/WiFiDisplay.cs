@@ -232,7 +232,29 @@ namespace Pritebex.DCWiFiDisplay
     public PhysicalAddress associatedBSSID;
   }
 
-  public class DCWFDVideoFormats
+  /// <summary>
+  /// The H.264 profile, level and frame-rate fields that 2D and 3D video formats share.
+  /// </summary>
+  public class DCWFDVideoCodec
+  {
+    public bool profileCBP;
+    public bool profileCHP;
+    public bool LevelsH264L3_1;
+    public bool LevelsH264L3_2;
+    public bool LevelsH264L4;
+    public bool LevelsH264L4_1;
+    public bool LevelsH264L4_2;
+    public int latencyField;
+    public int minSliceSizeField;
+    public int sliceEncodingParAllowedNumberSlicesPerPictureMinus1;
+    public int sliceEncodingParRatioOfMaxMinSliceSize;
+    public bool videoFrameRateControlSupported;
+    public int videoFrameRateControlAllowedTimeInterval;
+    public NativeResolutionRefreshRateIndexes nativeResolutionRefreshRateIndex;
+    public bool videoFrameRateControlChangeSupported;
+  }
+
+  public class DCWFDVideoFormats : DCWFDVideoCodec
   {
     public bool CEAResolutionRefreshRate640x480P60;
     public bool CEAResolutionRefreshRate720x480P60;
@@ -293,24 +315,9 @@ namespace Pritebex.DCWiFiDisplay
     public bool HHResolutionRefreshRate960x540P60;
     public bool HHResolutionRefreshRate848x480P30;
     public bool HHResolutionRefreshRate848x480P60;
-    public NativeResolutionRefreshRateIndexes nativeResolutionRefreshRateIndex;
-    public bool profileCBP;
-    public bool profileCHP;
-    public bool LevelsH264L3_1;
-    public bool LevelsH264L3_2;
-    public bool LevelsH264L4;
-    public bool LevelsH264L4_1;
-    public bool LevelsH264L4_2;
-    public int latencyField;
-    public int minSliceSizeField;
-    public int sliceEncodingParAllowedNumberSlicesPerPictureMinus1;
-    public int sliceEncodingParRatioOfMaxMinSliceSize;
-    public bool videoFrameRateControlSupported;
-    public int videoFrameRateControlAllowedTimeInterval;
-    public bool videoFrameRateControlChangeSupported;
   }
 
-  public class DCWFD3DVideoFormats
+  public class DCWFD3DVideoFormats : DCWFDVideoCodec
   {
     public bool D3Cap1920x540p540p24TopBottom;
     public bool D3Cap1280x360p360p60TopBottom;
@@ -327,21 +334,6 @@ namespace Pritebex.DCWiFiDisplay
     public bool D3Cap1280x720p30p720p25FrameParking;
     public bool D3Cap960p960x1080i60SideBySide;
     public bool D3Cap960p960x1080i50SideBySide;
-    public NativeResolutionRefreshRateIndexes nativeResolutionRefreshRateIndex;
-    public bool profileCBP;
-    public bool profileCHP;
-    public bool LevelsH264L3_1;
-    public bool LevelsH264L3_2;
-    public bool LevelsH264L4;
-    public bool LevelsH264L4_1;
-    public bool LevelsH264L4_2;
-    public int latencyField;
-    public int minSliceSizeField;
-    public int sliceEncodingParAllowedNumberSlicesPerPictureMinus1;
-    public int sliceEncodingParRatioOfMaxMinSliceSize;
-    public bool videoFrameRateControlSupported;
-    public int videoFrameRateControlAllowedTimeInterval;
-    public bool videoFrameRateControlChangeSupported;
   }
 
   public class DCWFDAudioFormats
