@@ -24,7 +24,8 @@ namespace Pritebex.Toolkit.Controls
     {
       ShowInTaskbar = false;
       SizeToContent = SizeToContent.WidthAndHeight;
-      WindowStyle = WindowStyle.ToolWindow;
+      WindowStyle = WindowStyle.None;
+      ResizeMode = ResizeMode.NoResize;
 
       _notifyIcon = new Forms.NotifyIcon { Icon = System.Drawing.SystemIcons.Application, Visible = true };
       _notifyIcon.MouseClick += OnNotifyIconMouseClick;
