@@ -315,6 +315,8 @@ namespace DirectConnect.Tests
             Assert.Equal("7", status.Referrer);
             Assert.Equal(ManagedDCState.P2PEnabled, status.Parameter.State);
 
+            new DCScanDevicesUICommandHandler().Process(new DCScanDevicesUICommand(), management);
+            Assert.Equal("ScanningView", fixture.Wizard.WizardName);
             new DCStopDiscoveryCommandHandler().Process(new DCStopDiscoveryCommand(), management);
             new DCStartListenCommandHandler().Process(new DCStartListenCommand(), management);
             Assert.Equal(DCState.P2PListening, dc.State);
