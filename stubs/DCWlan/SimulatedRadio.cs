@@ -447,7 +447,7 @@ namespace Pritebex.DCWlan
       {
         if (peer.Answer == PeerAnswer.Accept)
         {
-          FormGroup(peer, goMode ?? (!peer.IsHost && _config.go_intent >= peer.Intent), persistent);
+          FormGroup(peer, goMode ?? (!peer.Device.isNetworkHost && _config.go_intent >= peer.Intent), persistent);
         }
         else if (peer.Answer == PeerAnswer.Refuse)
         {
@@ -559,8 +559,6 @@ namespace Pritebex.DCWlan
 
     public int Intent { get; private set; }
 
-    public bool IsHost { get; private set; }
-
     public bool IsDisplay { get; private set; }
 
     public IPAddress IPAddress { get; private set; }
@@ -595,7 +593,6 @@ namespace Pritebex.DCWlan
       {
         Device = device,
         Intent = int.Parse(f[4]),
-        IsHost = device.isNetworkHost,
         IsDisplay = isDisplay,
         IPAddress = IPAddress.Parse(f[7]),
         Answer = (PeerAnswer)Enum.Parse(typeof(PeerAnswer), f[8], true),
