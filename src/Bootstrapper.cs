@@ -47,6 +47,7 @@ namespace DirectConnect
       // kick start ...
       _commandLineService = commandLineService;
       _commandLineService.Run();
+      _commandLineService.ProcessCommandLine(args);
     }
 
     /// <summary>

@@ -50,6 +50,8 @@ namespace DirectConnect
             // FrameworkElement, or the cast throws.
             var page = (FrameworkElement)Activator.CreateInstance(discovery.ViewType);
             page.DataContext = pageViewModel;
+            // The window's tab header shows the Tag.
+            page.Tag = discovery.Category;
             return page;
         }
 

@@ -15,6 +15,13 @@ namespace DirectConnect
         public override void OnEnter(DCP2PDevice device)
         {
             IDCContext context = this.Context;
+            DCState state = context.State;
+            // Scanning and listening are left first, so their timers do not outlive the request.
+            if (state == DCState.P2PScanning || state == DCState.P2PListening)
+            {
+                context.GoBack(DCState.P2PEnabled);
+            }
+
             //Start Reconnect
             DCP2PVInterface p2PVInterface = context.P2PVInterface;
 

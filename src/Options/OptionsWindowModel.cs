@@ -65,6 +65,8 @@ namespace DirectConnect.Options
             System.Windows.FrameworkElement page = (System.Windows.FrameworkElement)Activator.CreateInstance(attribute.ViewType);
 
             page.DataContext = pageModel;
+            // The window's tab header shows the Tag.
+            page.Tag = attribute.Category;
 
             return page;
         }

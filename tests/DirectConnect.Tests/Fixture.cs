@@ -171,7 +171,7 @@ namespace DirectConnect.Tests
 
         public IEnumerable<object> GetPopup(string name) { return new object[0]; }
 
-        public int TryClosePopup(string name) { return 0; }
+        public int TryClosePopup(string name) { return Popups.RemoveAll(p => p.Key == name); }
 
         public bool Activate() { return true; }
     }

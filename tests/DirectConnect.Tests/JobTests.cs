@@ -133,6 +133,7 @@ namespace DirectConnect.Tests
             popup.OnPopupEnter(fixture.Wizard.Popups[0].Value);
             Assert.Equal("Laptop", popup.RemoteDevice.Description);
             popup.AcceptCommand.Execute(null);
+            Assert.Empty(fixture.Wizard.Popups);
             Assert.True(fixture.PumpTo(DCState.P2PHosted));
             Assert.Equal(DCP2PConnectResultState.Success, fixture.Results.Single().ResultState);
         }

@@ -107,13 +107,14 @@ namespace DirectConnect.Wizard.Popups
         }
 
         /// <summary>
-        /// Passes the stored request to the context; it is not checked here, so Accept before
-        /// OnPopupEnter passes null.
+        /// Passes the stored request to the context and closes the popup; the request is not
+        /// checked here, so Accept before OnPopupEnter passes null.
         /// </summary>
         private void Accept(object parameter)
         {
             IDCContext dc = ServiceLocator.GetInstance<IDCContext>();
             dc.ProcessConnetionRequest(this._requestArgs);
+            ServiceLocator.GetInstance<IWizardService>().TryClosePopup("ConnectionRequestView");
         }
 
         #endregion
@@ -134,10 +135,11 @@ namespace DirectConnect.Wizard.Popups
         #endregion
 
         /// <summary>
-        /// Empty body: Deny neither answers the request nor closes the popup.
+        /// Deny does not answer the request; it only closes the popup.
         /// </summary>
         private void Deny(object parameter)
         {
+            ServiceLocator.GetInstance<IWizardService>().TryClosePopup("ConnectionRequestView");
         }
 
     }
