@@ -148,6 +148,11 @@ namespace Pritebex.DCWlan
     public string modelNum = string.Empty;
     public string SerialNum = string.Empty;
     public DCWPSMethod wps_method;
+
+    internal DCP2PConfig Copy()
+    {
+      return (DCP2PConfig)MemberwiseClone();
+    }
   }
 
   public class DCDhcpConfig
@@ -159,12 +164,22 @@ namespace Pritebex.DCWlan
     public uint leaseTime = 86400;
     public bool enabled = true;
     public bool autoIPAddress = true;
+
+    internal DCDhcpConfig Copy()
+    {
+      return (DCDhcpConfig)MemberwiseClone();
+    }
   }
 
   public class DCICSConfig
   {
     public bool enabled;
     public string wanInterfaceId;
+
+    internal DCICSConfig Copy()
+    {
+      return (DCICSConfig)MemberwiseClone();
+    }
   }
 
   public class DCHostProfile
@@ -180,6 +195,15 @@ namespace Pritebex.DCWlan
     public DCP2PConfig p2pSettings = new DCP2PConfig();
     public DCDhcpConfig dhcpSettings = new DCDhcpConfig();
     public DCICSConfig icsSettings = new DCICSConfig();
+
+    internal DCHostProfile Copy()
+    {
+      var copy = (DCHostProfile)MemberwiseClone();
+      copy.p2pSettings = p2pSettings.Copy();
+      copy.dhcpSettings = dhcpSettings.Copy();
+      copy.icsSettings = icsSettings.Copy();
+      return copy;
+    }
   }
 
   public struct P2PProfile

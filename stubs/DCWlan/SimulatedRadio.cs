@@ -72,16 +72,17 @@ namespace Pritebex.DCWlan
 
     internal DCP2PVInterface P2P { get; private set; }
 
-    internal DCWFDInterface Display { get; private set; }
-
+    /// <summary>
+    /// The stored profile is kept and handed out as copies, so only CreateProfile changes it.
+    /// </summary>
     public DCHostProfile GetFirstHostProfile()
     {
-      return _profile;
+      return _profile == null ? null : _profile.Copy();
     }
 
     public void CreateProfile(DCHostProfile profile)
     {
-      _profile = profile;
+      _profile = profile.Copy();
     }
 
     public void DeleteProfile(string profileName)
@@ -102,8 +103,7 @@ namespace Pritebex.DCWlan
 
     public DCWFDInterface EnableDisplay(bool enable)
     {
-      Display = enable ? new DCWFDInterface() : null;
-      return Display;
+      return enable ? new DCWFDInterface() : null;
     }
 
     public void Dispose()
@@ -111,7 +111,6 @@ namespace Pritebex.DCWlan
       hostInterface.DisconnectNetwork();
       ProcessEvent = null;
       P2P = null;
-      Display = null;
     }
 
     /// <summary>
@@ -175,12 +174,12 @@ namespace Pritebex.DCWlan
 
     public void StartWPSPushButtonMode()
     {
-      _wlan.P2P.AdmitByWps();
+      _wlan.P2P.AdmitByWps(d => d.configMethodSupportPBC);
     }
 
     public void StartWPSPinMode(string pin)
     {
-      _wlan.P2P.AdmitByWps();
+      _wlan.P2P.AdmitByWps(d => d.configMethodSupportEnterPin || d.configMethodSupportDisplayPin);
     }
 
     internal void StartGroup(string ssid, bool goMode)
@@ -207,6 +206,7 @@ namespace Pritebex.DCWlan
     private List<SimulatedPeer> _known = new List<SimulatedPeer>();
     private DCP2PConfig _config;
     private SimulatedPeer _lastRequester;
+    private bool _listening;
     private P2PProfile _group;
     private int _operation;
 
@@ -263,9 +263,13 @@ namespace Pritebex.DCWlan
       StartDiscovery(0, P2PDiscoveryType.Default);
     }
 
+    /// <summary>
+    /// While the PC owns a group, peers that want to join it send their join requests.
+    /// </summary>
     public void StartDiscovery(uint timeout, P2PDiscoveryType type)
     {
       var operation = LoadPeers();
+      _listening = false;
       foreach (var peer in _known)
       {
         Later(operation, () =>
@@ -278,24 +282,33 @@ namespace Pritebex.DCWlan
           _wlan.Raise(DCEventType.DeviceDiscovered, peer.Device);
         });
       }
+
+      if (_wlan.hostInterface.p2pMode == DCMode.DCP2PGroupOwner)
+      {
+        SendRequests(operation, true);
+      }
     }
 
+    /// <summary>
+    /// Also ends a listen, and then a request that was not answered is forgotten.
+    /// </summary>
     public void StopDiscovery()
     {
       _operation++;
+      if (_listening)
+      {
+        _listening = false;
+        _lastRequester = null;
+      }
     }
 
+    /// <summary>
+    /// Peers send their connect and persisted-group requests; join requests wait for a group.
+    /// </summary>
     public void StartListen(uint timeout)
     {
-      var operation = LoadPeers();
-      foreach (var peer in _known.Where(p => p.Request != null))
-      {
-        Later(operation, () =>
-        {
-          _lastRequester = peer;
-          _wlan.Raise(peer.Request.Item1, new DCP2PConnectionRequest { deviceAddr = peer.Device.Address, connMethod = peer.Request.Item2 });
-        });
-      }
+      SendRequests(LoadPeers(), false);
+      _listening = true;
     }
 
     public DCP2PDevice GetPeerInfo(PhysicalAddress deviceAddress)
@@ -414,19 +427,21 @@ namespace Pritebex.DCWlan
       return true;
     }
 
-    /// <summary>
-    /// While hosting, WPS brings in the peer that asked last, or else the first peer not yet in.
-    /// </summary>
     internal bool KeepReconnectable(PhysicalAddress address)
     {
       _reconnectable[address] = _group;
       return true;
     }
 
-    internal void AdmitByWps()
+    /// <summary>
+    /// While hosting, WPS brings in the peer whose request waits, or else the first peer; only a
+    /// peer that is not yet in the group and has the WPS method.
+    /// </summary>
+    internal void AdmitByWps(Func<DCP2PDevice, bool> hasMethod)
     {
       var host = _wlan.hostInterface;
-      var peer = _lastRequester ?? _known.FirstOrDefault(p => host.neighbors.All(d => !d.Address.Equals(p.Device.Address)));
+      var outside = _known.Where(p => hasMethod(p.Device) && host.neighbors.All(d => !d.Address.Equals(p.Device.Address))).ToList();
+      var peer = outside.Contains(_lastRequester) ? _lastRequester : outside.FirstOrDefault();
       _lastRequester = null;
       if (peer != null)
       {
@@ -443,6 +458,11 @@ namespace Pritebex.DCWlan
     private void Connect(DCP2PDevice device, bool persistent, bool? goMode)
     {
       var peer = Require(device);
+      if (peer == _lastRequester)
+      {
+        _lastRequester = null;
+      }
+
       Later(++_operation, () =>
       {
         if (peer.Answer == PeerAnswer.Accept)
@@ -479,6 +499,18 @@ namespace Pritebex.DCWlan
     {
       _wlan.hostInterface.AddNeighbor(peer);
       _wlan.Raise(DCEventType.DeviceAuthenticated, peer.Device.Address.ToString());
+    }
+
+    private void SendRequests(int operation, bool join)
+    {
+      foreach (var peer in _known.Where(p => p.Request != null && p.IsJoin == join))
+      {
+        Later(operation, () =>
+        {
+          _lastRequester = peer;
+          _wlan.Raise(peer.Request.Item1, new DCP2PConnectionRequest { deviceAddr = peer.Device.Address, connMethod = peer.Request.Item2 });
+        });
+      }
     }
 
     private string NewPin()
@@ -566,6 +598,11 @@ namespace Pritebex.DCWlan
     public PeerAnswer Answer { get; private set; }
 
     public Tuple<DCEventType, DCP2PDevicePasswordType> Request { get; private set; }
+
+    public bool IsJoin
+    {
+      get { return Request.Item1 == DCEventType.P2PPbcStartReq || Request.Item1 == DCEventType.P2PPinPrdReq; }
+    }
 
     public static SimulatedPeer Parse(string line, Func<PhysicalAddress, SimulatedPeer> known)
     {

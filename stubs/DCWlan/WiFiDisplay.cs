@@ -54,12 +54,6 @@ namespace Pritebex.DCWiFiDisplay
 
   public class DDEventArgs : EventArgs
   {
-    public DDEventArgs(DDState state)
-    {
-      State = state;
-    }
-
-    public DDState State { get; private set; }
   }
 
   public delegate void DDEventCallback(DDEventArgs e);
@@ -143,7 +137,7 @@ namespace Pritebex.DCWiFiDisplay
       RaisePropertyChanged("CurrentState");
       if (_callback != null)
       {
-        _callback(new DDEventArgs(to));
+        _callback(new DDEventArgs());
       }
 
       return DDStatus.eDDStsOk;

@@ -279,7 +279,7 @@ namespace Pritebex.Remoting
             var command = line;
             if (command.Trim().Length > 0)
             {
-              _dispatcher.BeginInvoke(new Action(() => CommandProcessor.Process(command, Context)));
+              _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => CommandProcessor.Process(command, Context)));
             }
           }
         }
