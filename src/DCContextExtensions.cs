@@ -541,6 +541,10 @@ namespace DirectConnect
                 dc.QueueEvent<DCP2PConnectEvent>(connectArgs);
                 dc.FireEvent<DCP2PDisconnectEvent>();
             }
+            else if (dc.GetIsP2PHosted())
+            {
+                dc.FireEvent<DCP2PAddDeviceEvent>(connectArgs);
+            }
             else 
             {
                 dc.FireEvent<DCP2PConnectEvent>(connectArgs);

@@ -72,9 +72,16 @@ namespace DirectConnect
             return true;
         }
 
+        /// <summary>
+        /// When StopAllAsync keeps no callback (a stop-all still runs, or nothing is left to stop),
+        /// the disconnect goes on at once.
+        /// </summary>
         private void OnWizardStopAllAsync(System.Action completed)
         {
-            StopAllAsync(completed);
+            if (!StopAllAsync(completed))
+            {
+                completed();
+            }
         }
 
         #region Implementation of IDCDisplayContext
@@ -161,9 +168,9 @@ namespace DirectConnect
                 return false;
             }
 
-            // A state cannot equal both values, so this filter keeps every device.
+            // Devices already disconnected or ready have nothing to stop.
             Stack<IDCDisplayDeviceProxy> devices = new Stack<IDCDisplayDeviceProxy>(
-                _devices.Where(d => d.State != DCDisplayDeviceState.Disconnected || d.State != DCDisplayDeviceState.Ready));
+                _devices.Where(d => d.State != DCDisplayDeviceState.Disconnected && d.State != DCDisplayDeviceState.Ready));
 
             if (devices.Count > 0)
             {

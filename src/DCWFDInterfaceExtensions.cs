@@ -143,7 +143,7 @@ namespace DirectConnect
             ddInfo.profileCHP  		= Settings.Get<bool>("DDprofileCHP", false);
             ddInfo.LevelsH264L3_1 	= Settings.Get<bool>("DDLevelsH264L3_1", false);
             ddInfo.LevelsH264L3_2 	= Settings.Get<bool>("DDLevelsH264L3_2", false);
-            ddInfo.LevelsH264L4   	= Settings.Get<bool>("DDLevelsH264L4  ", false);
+            ddInfo.LevelsH264L4   	= Settings.Get<bool>("DDLevelsH264L4", false);
             ddInfo.LevelsH264L4_1 	= Settings.Get<bool>("DDLevelsH264L4_1", false);
             ddInfo.LevelsH264L4_2 	= Settings.Get<bool>("DDLevelsH264L4_2", false);
 
@@ -216,7 +216,7 @@ namespace DirectConnect
 
             // audio IDs
             ddInfo.LPCMModesSupport2ChannelLPCMAudio 		= Settings.Get<bool>("DDLPCMModesSupport2ChannelLPCMAudio", false);
-            ddInfo.LPCMModesSupportOtherAudioFormat 		= Settings.Get<bool>("DDLPCMModesSupportOtherAudioFormat ", false);
+            ddInfo.LPCMModesSupportOtherAudioFormat 		= Settings.Get<bool>("DDLPCMModesSupportOtherAudioFormat", false);
             ddInfo.LPCMDecoderLatency 						= Settings.Get<int>("DDLPCMDecoderLatency", 0);
 
             ddInfo.ACCModesSupport2Channel 					= Settings.Get<bool>("DDACCModesSupport2Channel", false);

@@ -231,6 +231,9 @@ namespace DirectConnect
 				_dc.StatusChanged -= OnDCContextStatusChanged;
 				if (_ddc != null)
 					_ddc.DevicesChanged -= DisplayContext_DevicesChanged;
+				_dc.UnsubscribeWizardEvent<DCWizardHostProfileSavedEvent>(OnWizardHostProfileSaved);
+				// Untracks every device and unhooks the device collection.
+				ConnectedDevices = null;
 			}
 			base.Dispose(disposing);
 		}

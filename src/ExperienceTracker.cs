@@ -79,29 +79,33 @@ namespace DirectConnect
 
         /// <summary>
         /// Snapshots the list on the calling thread so the background write never enumerates the
-        /// live collection while it changes.
+        /// live collection while it changes. Writes run one at a time and each writes the newest
+        /// snapshot, so an older one never lands last.
         /// </summary>
         private void FlushHistoryDevices()
         {
-            var devices = _historyDevices.ToArray();
+            _flushDevices = _historyDevices.ToArray();
 
             ThreadPool.QueueUserWorkItem((state) =>
             {
-                try
+                lock (_flushLock)
                 {
-                    using (var fs = new FileStream(HistoryDevicesFilePath, FileMode.Create, FileAccess.Write))
+                    try
                     {
-                        var serializer = new XmlSerializer(typeof (HistoryDevice[]));
-                        // The file is rewritten whole from the snapshot; a failed write is logged
-                        // and the file on disk can then lag behind the list.
-                        serializer.Serialize(fs, state);
+                        using (var fs = new FileStream(HistoryDevicesFilePath, FileMode.Create, FileAccess.Write))
+                        {
+                            var serializer = new XmlSerializer(typeof (HistoryDevice[]));
+                            // The file is rewritten whole from the snapshot; a failed write is logged
+                            // and the file on disk can then lag behind the list.
+                            serializer.Serialize(fs, _flushDevices);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Logging.Error("FlushHistoryDevices: {0}", e);
                     }
                 }
-                catch (Exception e)
-                {
-                    Logging.Error("FlushHistoryDevices: {0}", e);
-                }
-            }, devices);
+            });
         }
 
         private void LoadHitoryDevices()
@@ -143,5 +147,7 @@ namespace DirectConnect
 
         private readonly ObservableCollection<HistoryDevice> _historyDevices;
         private readonly ReadOnlyObservableCollection<HistoryDevice> _readonlyHistoryDevices;
+        private readonly object _flushLock = new object();
+        private volatile HistoryDevice[] _flushDevices;
     }
 }

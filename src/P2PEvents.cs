@@ -243,6 +243,13 @@ namespace DirectConnect
                 Logging.Warn("Unable to enable P2P, Error: {0}.", e);
             }            
 
+            // An interface that was not stored is never cleared by ClearAdapter, so the handler
+            // comes off it here.
+            if (dc.WlanVInterface != wlanInterface)
+            {
+                wlanInterface.ProcessEvent -= this.OnDCWlanInterfaceProcessEvent;
+            }
+
             // Enabled needs both P2P mode and the radio on. With the radio off the state is
             // P2PDisabled, and ProcessRadioStateChange lifts it to P2PEnabled when the radio comes
             // on.

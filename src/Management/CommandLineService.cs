@@ -137,6 +137,9 @@ namespace DirectConnect.Management
 
             if (globalAppId == null)
             {
+                // No singleton is made, so the per-session mutex owned above is let go.
+                currentAppId.ReleaseMutex();
+                currentAppId.Close();
                 return null;
             }
 

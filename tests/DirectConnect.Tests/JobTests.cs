@@ -141,7 +141,7 @@ namespace DirectConnect.Tests
         [Fact]
         public void HostedGroupInvitesAndAddsPeers()
         {
-            var fixture = new Fixture(Fixture.Pad, Fixture.TV, Fixture.Phone);
+            var fixture = new Fixture(Fixture.Pad, Fixture.TV, Fixture.Phone, Fixture.Laptop);
             var dc = fixture.Context;
             fixture.Connect("TV", DCState.P2PHosted);
             var phone = fixture.Find("Phone");
@@ -156,8 +156,12 @@ namespace DirectConnect.Tests
             Assert.Equal(DCState.P2PHostedConnecting, dc.State);
             Assert.True(Fixture.Pump(() => fixture.Results.Count == 3));
             Assert.Equal(DCState.P2PHosted, dc.State);
+
+            dc.QuickConnect(fixture.Find("Laptop"));
+            Assert.Equal(DCState.P2PHostedConnecting, dc.State);
+            Assert.True(Fixture.Pump(() => fixture.Results.Count == 4));
             Assert.All(fixture.Results, r => Assert.Equal(DCP2PConnectResultState.Success, r.ResultState));
-            Assert.Equal(new[] { "TV", "Phone", "Pad" }, dc.GetP2PConnectedContext().Devices.Select(d => d.name));
+            Assert.Equal(new[] { "TV", "Phone", "Pad", "Laptop" }, dc.GetP2PConnectedContext().Devices.Select(d => d.name));
         }
 
         [Fact]
@@ -218,6 +222,8 @@ namespace DirectConnect.Tests
             Assert.Equal("ConnectStartDisplayView", fixture.Wizard.Pages.Last());
             var proxy = fixture.Display.Devices.Single();
             Assert.Equal(DCDisplayDeviceState.Ready, proxy.State);
+            Assert.True(dc.WFDInterface.displayIEs.DCWFDVideoFormatsSub.LevelsH264L4);
+            Assert.True(dc.WFDInterface.displayIEs.DCWFDAudioFormatsSub.LPCMModesSupportOtherAudioFormat);
 
             var starting = new StartingDisplayContext(tv, 5);
             starting.StartDisplay();

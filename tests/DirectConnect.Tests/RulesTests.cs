@@ -41,6 +41,9 @@ namespace DirectConnect.Tests
             var fixture = new Fixture(Fixture.TV);
             var dc = fixture.Context;
             fixture.Connect("TV", DCState.P2PHosted);
+            // A running display must be stopped, so the first reset is still going on when the
+            // other requests come.
+            fixture.Display.Devices.Single().StartSession();
             var states = new List<DCState>();
             DCStatusChangedEventHandler record = (s, e) => states.Add(e.State);
             dc.StatusChanged += record;

@@ -81,8 +81,9 @@ namespace Pritebex.Trace
                     {
                         newLog.Writer = new StreamWriter(logFileName, true);
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        Warning("Failed to open the log file: " + e.Message);
                     }
                 }
             }

@@ -78,12 +78,9 @@ namespace Pritebex.Trace
         //
         SrvWarning = 301,
         SrvServiceStart,
+        SrvServiceStop = SrvServiceStart + 1,
         /// <summary>
-        /// Same value as SrvServiceStart, so trace codes cannot tell start from stop.
-        /// </summary>
-        SrvServiceStop = SrvServiceStart,
-        /// <summary>
-        /// Moves on by 2 to leave room after the shared start/stop value.
+        /// Follows SrvServiceStop.
         /// </summary>
         SrvExcTimerhandler = SrvServiceStart + 2,
         SrvExcGetDHCPObject,
