@@ -198,6 +198,12 @@ namespace DirectConnect
                         _displayDevice.PropertyChanged += OnDisplayDevicePropertyChanged;
                         SystemDisplay.SettingsChanged += OnSystemDisplaySettingsChanged;
                     }
+
+                    // The commands follow the new proxy; the constructor sets it before they exist.
+                    if (StartDisplayCommand != null)
+                    {
+                        OnDisplayDeviceStateChanged(_displayDevice);
+                    }
                 }
             }
         }
@@ -300,11 +306,12 @@ namespace DirectConnect
             // Connect
             if (DisplayDevice != null)
             {
-                // The callback checks the state once it runs. Any state other than SessionStarted
-                // or StreamStared is reported as UnableStartDisplay.
+                // The callback checks the state once it runs, if a proxy is still held. Any state
+                // other than SessionStarted or StreamStared is reported as UnableStartDisplay.
                 DisplayDevice.StartAsync(3000, () =>
                     {
-                        if (DisplayDevice.State != DCDisplayDeviceState.SessionStarted
+                        if (DisplayDevice != null
+                            && DisplayDevice.State != DCDisplayDeviceState.SessionStarted
                             && DisplayDevice.State != DCDisplayDeviceState.StreamStared)
                         {
                             ShowMessage(MessageCode.UnableStartDisplay);
@@ -347,9 +354,10 @@ namespace DirectConnect
                 DisplayDevice.StopAsync(3000,
                     () =>
                     {
-                        // Ready or the default state counts as stopped. Anything else is reported
-                        // as UnableStopDisplay.
-                        if (DisplayDevice.State != DCDisplayDeviceState.Ready
+                        // Ready or the default state counts as stopped, as does a proxy no longer
+                        // held. Anything else is reported as UnableStopDisplay.
+                        if (DisplayDevice != null
+                            && DisplayDevice.State != DCDisplayDeviceState.Ready
                             && DisplayDevice.State != default(DCDisplayDeviceState))
                         {
                             ShowMessage(MessageCode.UnableStopDisplay);

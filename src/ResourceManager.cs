@@ -85,7 +85,7 @@ namespace DirectConnect
 
         public static ImageSource GetCurrentImage(string path)
         {
-            return Current.GetImage(path);
+            return Current.GetImage(path, Assembly.GetCallingAssembly());
         }
         /// <summary>
         /// The current CultureInfo object bound to the application.
@@ -105,9 +105,11 @@ namespace DirectConnect
         public ResourceDictionary GetLocalizationResource(string id)
         {
             WeakReference refer;
+            ResourceDictionary cached = null;
             // Entries are held weakly, so a dictionary no longer referenced elsewhere is reloaded
             // from the resource on the next request instead of being kept alive by this cache.
-            if (!_l10nResources.TryGetValue(id, out refer) || !refer.IsAlive)
+            // Target is read once, so a collection cannot happen between the check and the read.
+            if (!_l10nResources.TryGetValue(id, out refer) || (cached = (ResourceDictionary)refer.Target) == null)
             {
                 ResourceDictionary target = LoadLocalizationResource(id);
                 _l10nResources[id] = new WeakReference(target);
@@ -115,7 +117,7 @@ namespace DirectConnect
                 return target;
             }
 
-            return (ResourceDictionary)refer.Target;
+            return cached;
         }
 
         /// <summary>
@@ -226,11 +228,11 @@ namespace DirectConnect
             return uri;
         }
 
-        public ImageSource GetImage(string path)
+        public ImageSource GetImage(string path, Assembly sourceAssembly = null)
         {
             // Images resolve against the calling assembly, so a relative path is looked up in the
-            // caller's resources rather than this one's.
-            Assembly sourceAssembly = Assembly.GetCallingAssembly();
+            // caller's resources rather than this one's. GetCurrentImage passes its own caller.
+            sourceAssembly = sourceAssembly ?? Assembly.GetCallingAssembly();
             Uri uri = sourceAssembly.GetFullPackUri(path);
             BitmapImage image = new BitmapImage();
             image.BeginInit();

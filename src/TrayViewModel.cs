@@ -210,10 +210,10 @@ namespace DirectConnect
 
             // A null _closeApplicationCommand means either the exit item is disabled or
             // TryCloseApplication has started an adapter reset. In both cases, an invalid context
-            // ends the application here.
+            // ends the application, on the UI thread.
             if (DCContextExtensions.GetIsInvalid(dc) && _closeApplicationCommand == null)
             {
-                ShutdownApplication();
+                BeginInvoke(ShutdownApplication);
             }
 
             // State and command availability are re-queried only on a real transition, and that
@@ -227,6 +227,10 @@ namespace DirectConnect
                     StartListenCommand.RaiseCanExecuteChanged();
                     StopListenCommand.RaiseCanExecuteChanged();
                     DisconnectCommand.RaiseCanExecuteChanged();
+                    if (ShowOptionsCommand != null)
+                    {
+                        ShowOptionsCommand.RaiseCanExecuteChanged();
+                    }
                 });
             }
         }

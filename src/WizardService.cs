@@ -71,11 +71,15 @@ namespace DirectConnect
                 return;
             }
 
-            this.ExitCurrentWizard(WizardExitMethod.Wizard);
+            // A page that blocks its exit stays.
+            if (this.ExitCurrentWizard(WizardExitMethod.Wizard) == false)
+            {
+                return;
+            }
+
             this.EnterNewWizard(WizardEnterMethod.Wizard, name, args);
 
-            // If the current page blocked the exit, the new page is still shown; a window left
-            // with no content is closed.
+            // A window left with no content is closed.
             if (_wizardWindow != null && _wizardWindow.Content == null)
             {
                 _wizardWindow.Close();
@@ -97,7 +101,11 @@ namespace DirectConnect
                 return;
             }
 
-            this.ExitCurrentWizard(WizardExitMethod.Go);
+            if (this.ExitCurrentWizard(WizardExitMethod.Go) == false)
+            {
+                return;
+            }
+
             this.EnterNewWizard(WizardEnterMethod.Go, name, args);
 
             if (_wizardWindow != null && _wizardWindow.Content == null)

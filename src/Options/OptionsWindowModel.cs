@@ -109,10 +109,12 @@ namespace DirectConnect.Options
                     }
                     else
                     {
-                        // A profile missing p2p or dhcp settings is stored as null; the maps are
-                        // left as they were, so edits may still be pending, but UpdateOptions
-                        // would then dereference a null HostProfile.
+                        // A profile missing p2p or dhcp settings is stored as null, and the maps
+                        // go too, so no edit stays pending against it.
                         this._hostProfile = null;
+                        this._p2pOptions = null;
+                        this._dhcpOptions = null;
+                        this._icsOptions = null;
                     }
 
                     // Pages re-read their values and the command re-checks whether it can run.
@@ -194,6 +196,8 @@ namespace DirectConnect.Options
             {
                 dcContext.SaveHostProfile(this.HostProfile);
             }
+
+            this.UpdateOptionsCommand.RaiseCanExecuteChanged();
         }
 
         private bool CanUpdateOptions(Object parameter)
@@ -340,6 +344,8 @@ namespace DirectConnect.Options
                 this._p2pOptions.Remove(propertyName);
             }
 
+            this.UpdateOptionsCommand.RaiseCanExecuteChanged();
+
             // True means the field exists, not that the value changed.
             return true;
         }
@@ -403,6 +409,8 @@ namespace DirectConnect.Options
                 this._dhcpOptions.Remove(propertyName);
             }
 
+            this.UpdateOptionsCommand.RaiseCanExecuteChanged();
+
             return true;
         }
 
@@ -465,6 +473,8 @@ namespace DirectConnect.Options
                 // the value equals the profile's, drop the cached change
                 this._icsOptions.Remove(propertyName);
             }
+
+            this.UpdateOptionsCommand.RaiseCanExecuteChanged();
 
             return true;
         }

@@ -62,6 +62,12 @@ namespace DirectConnect.Tests
             dc.FireEvent<DCP2PStopScanListenEvent>();
             Assert.Equal(DCState.P2PEnabled, dc.State);
 
+            var page = new ScaningViewWizard();
+            var requeries = Requeries(page.GoNextCommand);
+            page.SelectedDevice = dc.P2PVInterface.peers.First();
+            Assert.Equal(1, requeries());
+            Assert.True(page.GoNextCommand.CanExecute(null));
+
             dc.FireEvent<DCP2PScanEvent>(1u);
             Assert.Equal(DCState.P2PScanning, dc.State);
             Assert.True(Fixture.Pump(() => dc.State == DCState.P2PEnabled, 3000));
@@ -93,7 +99,12 @@ namespace DirectConnect.Tests
 
             var phone = fixture.Find("Phone");
             Assert.Throws<ArgumentException>(() => dc.ConnectUsingPin(phone, string.Empty));
-            dc.ConnectUsingPin(phone, "12345670");
+            var pinPage = new ConnectEnterPinViewWizard();
+            pinPage.OnWizardEnter(fixture.Wizard, default(WizardEnterMethod), phone);
+            var requeries = Requeries(pinPage.OkayCommand);
+            pinPage.Pin = "12345670";
+            Assert.Equal(1, requeries());
+            pinPage.OkayCommand.Execute(null);
             Assert.Equal("12345670", dc.GetP2PConnectingContext().Pin);
             Assert.True(fixture.PumpTo(DCState.P2PConnected));
             dc.FireEvent<DCP2PDisconnectEvent>();
@@ -147,7 +158,11 @@ namespace DirectConnect.Tests
             var phone = fixture.Find("Phone");
             var pad = fixture.Find("Pad");
 
-            dc.FireEvent<DCP2PInvitePeerEvent>(phone);
+            var invite = new ConnectInviteViewWizard();
+            var requeries = Requeries(invite.StartNewConnectionCommand);
+            invite.OnWizardEnter(fixture.Wizard, default(WizardEnterMethod), phone);
+            Assert.Equal(1, requeries());
+            invite.InviteCommand.Execute(null);
             Assert.Equal(DCState.P2PInviting, dc.State);
             Assert.True(Fixture.Pump(() => fixture.Results.Count == 2));
             Assert.Equal(DCState.P2PHosted, dc.State);
@@ -273,10 +288,13 @@ namespace DirectConnect.Tests
             var fixture = new Fixture();
             var options = new OptionsWindowModel();
             var stored = options.GetOption("p2p", "go_intent", -1);
+            var requeries = Requeries(options.UpdateOptionsCommand);
 
             options.SetOption("p2p", "go_intent", 5);
+            Assert.Equal(1, requeries());
             Assert.True(options.UpdateOptionsCommand.CanExecute(null));
             options.SetOption("p2p", "go_intent", stored);
+            Assert.Equal(2, requeries());
             Assert.False(options.UpdateOptionsCommand.CanExecute(null));
 
             options.SetOption("p2p", "go_intent", 5);
@@ -378,6 +396,18 @@ namespace DirectConnect.Tests
         internal static DelegateCommand<object> Command(object model, string name)
         {
             return (DelegateCommand<object>)model.GetType().GetProperty(name).GetValue(model, null);
+        }
+
+        /// <summary>
+        /// Counts the command's CanExecuteChanged. The handler goes in through the command's field,
+        /// since subscribing also joins WPF's CommandManager, which Mono lacks.
+        /// </summary>
+        internal static Func<int> Requeries(DelegateCommand<object> command)
+        {
+            var count = 0;
+            typeof(DelegateCommand<object>).GetField("_canExecuteChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(command, (EventHandler)((s, e) => count++));
+            return () => count;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace DirectConnect.Options.Pages
         /// <summary>
         /// Channel choices offered in the operation-channel list.
         /// </summary>
-        int[] _supportChannels = new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 149, 150, 151, 152 };
+        int[] _supportChannels = new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 149, 153, 157, 161 };
 
         public int GoIntent
         {

@@ -125,6 +125,7 @@ namespace DirectConnect.Options.Pages
                 string hostName = System.Net.Dns.GetHostName();
                 UdpClient socket = new UdpClient(hostName, 80);
                 var ipAddress = ((System.Net.IPEndPoint)socket.Client.LocalEndPoint).Address;
+                socket.Close();
 
                 IPInterfaceProperties ipProperties = ni.GetIPProperties();
                 foreach (UnicastIPAddressInformation addr in ipProperties.UnicastAddresses)
@@ -141,9 +142,14 @@ namespace DirectConnect.Options.Pages
           }
 
           // Both properties are set on the captured context, and the list is set before the
-          // selection.
+          // selection. A result that arrives after sharing was turned off is dropped.
           sc.Post((state) =>
           {
+            if (!IsICSEnabled)
+            {
+              return;
+            }
+
             SharableNetworkInterfaces = nis;
             SelectedNetworkInterface = sni;
           }, null);

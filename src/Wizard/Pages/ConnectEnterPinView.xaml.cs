@@ -35,6 +35,8 @@ namespace DirectConnect.Wizard.Pages
                 {
                     _pin = value;
                     RaisePropertyChanged("Pin");
+                    // CanOkay depends on the PIN's length.
+                    OkayCommand.RaiseCanExecuteChanged();
                 }
             }
         }

@@ -36,9 +36,10 @@ namespace DirectConnect.Wizard.Pages
                 {
                     _device = value;
                     RaisePropertyChanged("RemoteDevice");
-                    // CanInvite depends on RemoteDevice, so the command is re-queried whenever it
-                    // changes.
+                    // CanInvite and CanStartNewConnection depend on RemoteDevice, so both commands
+                    // are re-queried whenever it changes.
                     InviteCommand.RaiseCanExecuteChanged();
+                    StartNewConnectionCommand.RaiseCanExecuteChanged();
                 }
             }
         }

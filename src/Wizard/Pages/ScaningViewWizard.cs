@@ -84,6 +84,7 @@ namespace DirectConnect.Wizard.Pages
                 {
                     this._selectedDevice = value;
                     this.RaisePropertyChanged("SelectedDevice");
+                    this.GoNextCommand.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -301,10 +302,11 @@ namespace DirectConnect.Wizard.Pages
             // only through attach or discovery.
             this.ScanningContext = context.GetP2PScanningListeningContext();
 
-            // Scan and stop availability follow the context state, so both are re-queried on every
-            // status change.
+            // Scan, stop and next availability follow the context state, so they are re-queried on
+            // every status change.
             this.ScanDevicesCommand.RaiseCanExecuteChanged();
             this.StopScanCommand.RaiseCanExecuteChanged();
+            this.GoNextCommand.RaiseCanExecuteChanged();
         }
 
         private void OnScanningContextDeviceDiscovered(object sender, DCP2PDevice device)
