@@ -377,7 +377,7 @@ namespace DirectConnect
                 _devices.Add(displayProxy);
                 // Establish coupled sink relationship
                 bool prim;
-                PhysicalAddress deviceMac = ((DCRawDevice)device).Address;
+                PhysicalAddress deviceMac = device.Address;
                 System.Net.NetworkInformation.PhysicalAddress coupled = GetCoupledSinkMacAddress(deviceMac, out prim);
                 if (!coupled.Equals(PhysicalAddress.None))
                 {
@@ -402,7 +402,7 @@ namespace DirectConnect
             }
             else
             {
-                RaiseDevicesChanged(((DCRawDevice)device).Address, DCDisplayContextDeviceChangedAction.Ignore);
+                RaiseDevicesChanged(device.Address, DCDisplayContextDeviceChangedAction.Ignore);
                 Logging.Info("DCDisplayManager: The device {0} is not a display device and ignored it.", device.name);
             }
         }

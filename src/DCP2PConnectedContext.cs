@@ -128,7 +128,7 @@ namespace DirectConnect
 
             // The state change and wizard event are issued before Execute, so listeners see the
             // disconnecting state before the task can finish.
-            _disconnectTask = new CompositeAsyncTask((Action)(() => this.OnWizardDisconnected(disconnectAction)));
+            _disconnectTask = new CompositeAsyncTask(() => this.OnWizardDisconnected(disconnectAction));
             _dc.GoTo(DCState.P2PDisconnecting, this);
             _dc.FireWizardEvent<DCWizardDisconnectingEvent>(_disconnectTask);
             _disconnectTask.Execute();

@@ -417,7 +417,7 @@ namespace DirectConnect
         /// </summary>
         public IEnumerable<object> GetPopup(string name)
         {
-            var result = from p in this._popups where p.Name == name select (object)p;
+            var result = from p in this._popups where p.Name == name select p;
             return result;
         }
 

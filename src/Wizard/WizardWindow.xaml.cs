@@ -17,7 +17,7 @@ namespace DirectConnect.Wizard
         /// </summary>
         public static readonly DependencyProperty WizardIconProperty =
             DependencyProperty.RegisterAttached("WizardIcon", typeof(string), typeof(WizardWindow),
-                       new PropertyMetadata((PropertyChangedCallback)null));
+                       new PropertyMetadata(null));
 
         public static string GetWizardIcon(DependencyObject obj)
         {
@@ -31,7 +31,7 @@ namespace DirectConnect.Wizard
 
         public static readonly DependencyProperty GoBackCommandProperty =
             DependencyProperty.Register("GoBackCommand", typeof(ICommand), typeof(WizardWindow),
-                        new PropertyMetadata((PropertyChangedCallback)null));
+                        new PropertyMetadata(null));
 
         public ICommand GoBackCommand
         {
