@@ -394,31 +394,31 @@ namespace DirectConnect
     private static DCDisplayCapRect GetCaptureRect()
     {
       Screen[] screens = Screen.AllScreens;
-      Screen s1 = null;
+      Screen captureScreen = null;
       foreach (Screen s in screens)
       {
         if (s.Primary)
         {
-          s1 = s;
+          captureScreen = s;
           break;
         }
       }
-      if (s1 == null) return null;     // no captured
+      if (captureScreen == null) return null;     // no captured
       foreach (Screen s in screens)
       {
         if (s != null && !s.Primary)
         {
-          s1 = s;
+          captureScreen = s;
           break;
         }
       }
 
       return new DCDisplayCapRect()
       {
-        Left = s1.Bounds.Left,
-        Top = s1.Bounds.Top,
-        Right = s1.Bounds.Right,
-        Bottom = s1.Bounds.Bottom
+        Left = captureScreen.Bounds.Left,
+        Top = captureScreen.Bounds.Top,
+        Right = captureScreen.Bounds.Right,
+        Bottom = captureScreen.Bounds.Bottom
       };
     }
   }

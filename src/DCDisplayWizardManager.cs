@@ -49,24 +49,24 @@ namespace DirectConnect
                 {
                     UpdateHistoryDevice(device);
                 }
-                var connectResult2 = new DCDisplayConnectResult(device, (DCDisplayConnectResultState)state);
-                WizardService.GoTo("ConnectResultView", connectResult2);
+                var displayResult = new DCDisplayConnectResult(device, (DCDisplayConnectResultState)state);
+                WizardService.GoTo("ConnectResultView", displayResult);
                 return true;
             } //!canStart 
 
             var ddc = Pritebex.Toolkit.ServiceLocator.GetInstance<IDCDisplayContext>(null);
             if (state != DCP2PConnectResultState.Success || ddc == null)
             {
-                var connectResult2 = new DCDisplayConnectResult(device, (DCDisplayConnectResultState)state);
-                WizardService.GoTo("ConnectResultView", connectResult2);
+                var displayResult = new DCDisplayConnectResult(device, (DCDisplayConnectResultState)state);
+                WizardService.GoTo("ConnectResultView", displayResult);
                 return true;
             } //ddc == null
 
             var res = TryToStartDisplayWizard(ddc, device);
             if (res == false)
             {
-                var connectResult2 = new DCDisplayConnectResult(device, (DCDisplayConnectResultState)state);
-                WizardService.GoTo("ConnectResultView", connectResult2);
+                var displayResult = new DCDisplayConnectResult(device, (DCDisplayConnectResultState)state);
+                WizardService.GoTo("ConnectResultView", displayResult);
             } //failed to start DisplayWizard.
 
             return true;

@@ -362,19 +362,19 @@ namespace DirectConnect
                     break;
                     
                 case DCWlan::DCEventType.P2PPbcStartReq:
-                    var request2 = e.eventObj as DCWlan::DCP2PConnectionRequest;
+                    var pbcRequest = e.eventObj as DCWlan::DCP2PConnectionRequest;
                     // Push-button and PIN provisioning requests are both raised as join requests.
-                    var args2 = new DCP2PConnectionRequestArgs(request2, DCP2PConnectionRequestType.P2PJoin);
+                    var pbcArgs = new DCP2PConnectionRequestArgs(pbcRequest, DCP2PConnectionRequestType.P2PJoin);
 
-                    Context.FireEvent<DCP2PConnectionRequestEvent>(args2);                    
+                    Context.FireEvent<DCP2PConnectionRequestEvent>(pbcArgs);                    
 
                     break;
 
                 case DCWlan::DCEventType.P2PPinPrdReq:
-                    var request3 = e.eventObj as DCWlan::DCP2PConnectionRequest;
-                    var args3 = new DCP2PConnectionRequestArgs(request3, DCP2PConnectionRequestType.P2PJoin);
+                    var pinRequest = e.eventObj as DCWlan::DCP2PConnectionRequest;
+                    var pinArgs = new DCP2PConnectionRequestArgs(pinRequest, DCP2PConnectionRequestType.P2PJoin);
 
-                    Context.FireEvent<DCP2PConnectionRequestEvent>(args3);                    
+                    Context.FireEvent<DCP2PConnectionRequestEvent>(pinArgs);                    
 
                     break;
 
@@ -388,19 +388,19 @@ namespace DirectConnect
 
                 case DCWlan::DCEventType.P2PInviteReq:
                     // Someone wants to invite to a group...
-                    var request4 = e.eventObj as DCWlan::DCP2PConnectionRequest;
-                    var args4 = new DCP2PConnectionRequestArgs(request4, DCP2PConnectionRequestType.P2PInvite);
+                    var inviteRequest = e.eventObj as DCWlan::DCP2PConnectionRequest;
+                    var inviteArgs = new DCP2PConnectionRequestArgs(inviteRequest, DCP2PConnectionRequestType.P2PInvite);
                     
-                    Context.FireEvent<DCP2PConnectionRequestEvent>(args4);
+                    Context.FireEvent<DCP2PConnectionRequestEvent>(inviteArgs);
                     Logging.Info("OnDCWlanInterfaceProcessEvent: {0} is handled.", e.type);
 
                     break;
 
                 case DCWlan::DCEventType.P2PInvitePersistedGroupRequest:
-                    var request5 = e.eventObj as DCWlan::DCP2PConnectionRequest;
-                    var args5 = new DCP2PConnectionRequestArgs(request5, DCP2PConnectionRequestType.P2PInvitePersistedGroup);
+                    var persistedInviteRequest = e.eventObj as DCWlan::DCP2PConnectionRequest;
+                    var persistedInviteArgs = new DCP2PConnectionRequestArgs(persistedInviteRequest, DCP2PConnectionRequestType.P2PInvitePersistedGroup);
 
-                    Context.FireEvent<DCP2PConnectionRequestEvent>(args5);
+                    Context.FireEvent<DCP2PConnectionRequestEvent>(persistedInviteArgs);
                     Logging.Info("OnDCWlanInterfaceProcessEvent: {0} is handled.", e.type);
 
                     break;
