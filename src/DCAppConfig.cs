@@ -95,8 +95,8 @@ namespace DirectConnect
             {
                 try
                 {
-                    // Read from the admin key; 7395 is used when the key or value is absent.
-                    var mp = Registry.GetValue(ROOT_ADMIN_PATH, "ManagementPort", 7395);
+                    // Read from the admin key; the default port is used when the key or value is absent.
+                    var mp = Registry.GetValue(ROOT_ADMIN_PATH, "ManagementPort", DCManagement.DC_IPC_CONTROL_PORT);
                     if (mp != null)
                     {
                         return (int)mp;
@@ -109,10 +109,10 @@ namespace DirectConnect
 
                 var message = String.Format(CultureInfo.CurrentCulture,
                     "The managment port is not found in registry, use the default port {0}.",
-                    7395);
+                    DCManagement.DC_IPC_CONTROL_PORT);
                 Logging.Info(message);
 
-                return 7395;
+                return DCManagement.DC_IPC_CONTROL_PORT;
             }
         }
     }

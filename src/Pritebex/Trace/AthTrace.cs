@@ -116,7 +116,7 @@ namespace Pritebex.Trace
             {
                 if (_traceSource != null)
                 {
-                    _traceSource.TraceEvent(TraceEventType.Error, 16384, msg);
+                    _traceSource.TraceEvent(TraceEventType.Error, (int)LogCategory.Repairable, msg);
                 }
             }
             catch
@@ -169,7 +169,7 @@ namespace Pritebex.Trace
             {
                 if (_traceSource != null)
                 {
-                    _traceSource.TraceEvent(TraceEventType.Warning, 8192, msg);
+                    _traceSource.TraceEvent(TraceEventType.Warning, (int)LogCategory.AutoRecover, msg);
                 }
             }
             catch
