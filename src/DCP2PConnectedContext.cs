@@ -204,25 +204,25 @@ namespace DirectConnect
         {
             add
             {
-                EventHandler e1, e2 = _devicesChanged;
+                EventHandler expected, current = _devicesChanged;
                 do
                 {
-                    e1 = e2;
-                    EventHandler e3 = (EventHandler)Delegate.Combine(e1, value);
-                    e2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _devicesChanged, e3, e1);
+                    expected = current;
+                    EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _devicesChanged, updated, expected);
                 }
-                while (e2 != e1);
+                while (current != expected);
             }
             remove
             {
-                EventHandler e1, e2 = _devicesChanged;
+                EventHandler expected, current = _devicesChanged;
                 do
                 {
-                    e1 = e2;
-                    EventHandler e3 = (EventHandler)Delegate.Remove(e1, value);
-                    e2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _devicesChanged, e3, e1);
+                    expected = current;
+                    EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _devicesChanged, updated, expected);
                 }
-                while (e2 != e1);
+                while (current != expected);
             }
         }
 
