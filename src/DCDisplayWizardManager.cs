@@ -123,8 +123,8 @@ namespace DirectConnect
         }
         private bool SaveDisplayDeviceNetworkInfo(IDCDisplayDeviceProxy displayDevice)
         {
-                IDCContext ds = Pritebex.Toolkit.ServiceLocator.GetInstance<IDCContext>();
-                bool ret = ds.SaveDeviceNetworkInfo(displayDevice.Target);
+                IDCContext dc = Pritebex.Toolkit.ServiceLocator.GetInstance<IDCContext>();
+                bool ret = dc.SaveDeviceNetworkInfo(displayDevice.Target);
                 Logging.Info("DCDisplayWizardManager: Save disaplay device network info {0}.", ret);
                 return ret;
         }

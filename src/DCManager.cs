@@ -131,10 +131,10 @@ namespace DirectConnect
         {
             for (int index = 0; index < _pendingActions.Count;)
             {
-                var people = _pendingActions[index];
-                if (people())
+                var pendingAction = _pendingActions[index];
+                if (pendingAction())
                 {
-                    _pendingActions.Remove(people);
+                    _pendingActions.Remove(pendingAction);
                 }
                 else
                 {
